@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,6 +14,17 @@ namespace EdelUploader.Tests
             string encrypted = Common.Encrypt(text);
             Assert.NotEqual(text, encrypted);
             Assert.Equal(text, Common.Decrypt(encrypted));
+        }
+
+        [Theory]
+        [InlineData(2024, 2, 29, true)]
+        [InlineData(2023, 2, 28, true)]
+        [InlineData(2026, 12, 31, true)]
+        [InlineData(2024, 2, 28, false)]
+        [InlineData(2026, 12, 1, false)]
+        public void LastDayIsTrueOnlyOnMonthsLastDay(int year, int month, int day, bool expected)
+        {
+            Assert.Equal(expected, Common.LastDay(new DateTime(year, month, day, 15, 30, 0)));
         }
     }
 }
