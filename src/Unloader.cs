@@ -516,7 +516,7 @@ namespace EdelUploader
                     WHERE 
                         isdeleted = 0 
                         AND stateid IN (0,1) 
-                        AND creationtime BETWEEN '{0}' AND '{1}'
+                        AND DATE(creationtime) BETWEEN '{0}' AND '{1}'
                     ORDER BY creationtime
             ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"));
             }
