@@ -65,6 +65,7 @@ namespace EdelUploader
 			fileDialog.RestoreDirectory = true;
 			if(fileDialog.ShowDialog() == DialogResult.OK)
 			textBoxUnloadFile.Text = fileDialog.FileName;
+			fileDialog.Dispose();
 		}
 
         void buttonUnloadData_Click(object sender, System.EventArgs e)
@@ -85,6 +86,7 @@ namespace EdelUploader
 			fileDialog.RestoreDirectory = true;
 			if(fileDialog.ShowDialog() == DialogResult.OK)
 			    textBoxLoadFile.Text = fileDialog.FileName;
+			fileDialog.Dispose();
 		}
 
 

@@ -26,34 +26,38 @@ namespace EdelUploader
             if (!Check())
                 return;
 
-            OdbcConnection odbcConnection = new OdbcConnection(ConnectionString);
-            try
+            using (OdbcConnection odbcConnection = new OdbcConnection(ConnectionString))
             {
-                odbcConnection.Open();
-            }
-            catch (Exception exception)
-            {
-                MessageBox.Show(exception.Message, "", MessageBoxButtons.OK);
-                return;
+                try
+                {
+                    odbcConnection.Open();
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show(exception.Message, "", MessageBoxButtons.OK);
+                    return;
+                }
+
+                XmlDocument xmlDocument = new XmlDocument();
+                if (EncryptData)
+                {
+                    string decryptedText = Common.Decrypt(File.ReadAllText(Filename));
+                    xmlDocument.LoadXml(decryptedText);
+                }
+                else
+                    xmlDocument.Load(Filename);
+
+                XmlNodeList xmlNodes = xmlDocument.DocumentElement.ChildNodes;
+                foreach (XmlNode node in xmlNodes)
+                {
+                    using (OdbcCommand command = new OdbcCommand(node.InnerText, odbcConnection))
+                    using (OdbcDataReader reader = command.ExecuteReader())
+                        reader.Read();
+                }
+
+                odbcConnection.Close();
             }
 
-            XmlDocument xmlDocument = new XmlDocument();
-            if (EncryptData)
-            {
-                string decryptedText = Common.Decrypt(File.ReadAllText(Filename));
-                xmlDocument.LoadXml(decryptedText);
-            }
-            else
-                xmlDocument.Load(Filename);
-
-            XmlNodeList xmlNodes = xmlDocument.DocumentElement.ChildNodes;
-            foreach (XmlNode node in xmlNodes)
-            {
-                OdbcCommand command = new OdbcCommand(node.InnerText, odbcConnection);
-                command.ExecuteReader().Read();
-            }
-
-            odbcConnection.Close();
             MessageBox.Show("Выгрузка завершена успешно.", "", MessageBoxButtons.OK);
         }
 

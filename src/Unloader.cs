@@ -66,59 +66,65 @@ namespace EdelUploader
             // on the same command.
             cmd = cn.CreateCommand();
 
-            xml = new XmlDocument();
-
-            // создаём корневой элемент
-            XmlNode xmldecl = xml.CreateXmlDeclaration("1.0", "UTF-8", null);
-            xml.AppendChild(xmldecl);
-
-            // Every section is appended under this single Root element. The Settings node is added
-            // first so it always comes first in the file.
-            root = xml.CreateElement("Root");
-            xml.AppendChild(root);
-
-            // общие настройки
-            CreateXmlNode();
-
-            // начисление за текущий день
-            CreateXmlNode("Charges", false, false);
-
-            // если период равен последнему дню месяца, то выгружаем данные на текущую дату и для проживающих на последнее число прошлого месяца
-            if (Common.LastDay(Period))
+            try
             {
-                // Runs only when Common.LastDay(Period) is true. The first call covers the month
-                // up to Period. The second covers the previous month, filtered to rows dated that
-                // month's last day whose departure is later. Both sets are tagged IsLiving="1".
-                CreateXmlNode("ChargesIsLiving", true, false);
-                CreateXmlNode("ChargesIsLivingLastMonth", true, true);
+                xml = new XmlDocument();
+
+                // создаём корневой элемент
+                XmlNode xmldecl = xml.CreateXmlDeclaration("1.0", "UTF-8", null);
+                xml.AppendChild(xmldecl);
+
+                // Every section is appended under this single Root element. The Settings node is added
+                // first so it always comes first in the file.
+                root = xml.CreateElement("Root");
+                xml.AppendChild(root);
+
+                // общие настройки
+                CreateXmlNode();
+
+                // начисление за текущий день
+                CreateXmlNode("Charges", false, false);
+
+                // если период равен последнему дню месяца, то выгружаем данные на текущую дату и для проживающих на последнее число прошлого месяца
+                if (Common.LastDay(Period))
+                {
+                    // Runs only when Common.LastDay(Period) is true. The first call covers the month
+                    // up to Period. The second covers the previous month, filtered to rows dated that
+                    // month's last day whose departure is later. Both sets are tagged IsLiving="1".
+                    CreateXmlNode("ChargesIsLiving", true, false);
+                    CreateXmlNode("ChargesIsLivingLastMonth", true, true);
+                }
+
+                // оплаты
+                CreateXmlNode("Payments");
+
+                // счета
+                CreateXmlNode("Invoices");
+
+                // справочник услуг
+                CreateXmlNode("Catalogs");
+
+                // платежи для банка
+                CreateXmlNode("PaymentsBank");
+
+                // начисление за текущий день
+                CreateXmlNodeRetail("Retail", false, false);
+
+                // если период равен последнему дню месяца, то выгружаем данные на текущую дату и для проживающих на последнее число прошлого месяца
+                if (Common.LastDay(Period))
+                {
+                    // Same month-end pair as for charges, built from the retail queries.
+                    CreateXmlNodeRetail("RetailIsLiving", true, false);
+                    CreateXmlNodeRetail("RetailIsLivingLastMonth", true, true);
+                }
             }
-
-            // оплаты
-            CreateXmlNode("Payments");
-
-            // счета
-            CreateXmlNode("Invoices");
-
-            // справочник услуг
-            CreateXmlNode("Catalogs");
-
-            // платежи для банка
-            CreateXmlNode("PaymentsBank");
-
-            // начисление за текущий день
-            CreateXmlNodeRetail("Retail", false, false);
-
-            // если период равен последнему дню месяца, то выгружаем данные на текущую дату и для проживающих на последнее число прошлого месяца
-            if (Common.LastDay(Period))
+            finally
             {
-                // Same month-end pair as for charges, built from the retail queries.
-                CreateXmlNodeRetail("RetailIsLiving", true, false);
-                CreateXmlNodeRetail("RetailIsLivingLastMonth", true, true);
+                // The whole document is already in memory, so the connection can be closed before the
+                // file is written. A section query that fails releases the command and connection here too.
+                cmd.Dispose();
+                cn.Close();
             }
-            // The whole document is already in memory, so the connection can be closed before the
-            // file is written.
-            cmd.Dispose();
-            cn.Close();
 
             // сохранение файла данных
             if (EncryptData)
@@ -155,6 +161,7 @@ namespace EdelUploader
                 return;
             }
 
+            cn.Close();
             MessageBox.Show("Подключение прошло успешно.", "", MessageBoxButtons.OK);
         }
 
