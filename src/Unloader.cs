@@ -201,9 +201,8 @@ namespace EdelUploader
             contentNode.Attributes.Append(attr);
 
             attr = xml.CreateAttribute("Period");
-            // Period is already a DateTime, so the conversion keeps its value. The yyyy-MM-dd
-            // format matches the dates placed in the queries.
-            attr.Value = Convert.ToDateTime(Period).ToString("yyyy-MM-dd");
+            // The yyyy-MM-dd format matches the dates placed in the queries.
+            attr.Value = Period.ToString("yyyy-MM-dd");
             contentNode.Attributes.Append(attr);
 
             cmd.CommandText = "SELECT title, hotelcity, inn FROM juridical_persons";
@@ -428,14 +427,14 @@ namespace EdelUploader
 	                    accountspartetypeid in ({2})
                     ORDER BY
 	                    accountcontentid
-            ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"), "1,7,8,9,22");
+            ", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"), "1,7,8,9,22");
             }
             // услуги
             else if (nodeName == "Catalogs")
             {
                 // The catalogue does not depend on Period. It lists each distinct group and name
                 // pair for groups above zero.
-                query = String.Format(@"
+                query = @"
                     SELECT 
 	                    groupid, 
 	                    name,
@@ -449,7 +448,7 @@ namespace EdelUploader
                     ORDER BY 
 	                    groupid,
 	                    groupname
-                ");
+                ";
             }
             // Счета
             else if (nodeName == "Invoices")
@@ -525,7 +524,7 @@ namespace EdelUploader
                         AND stateid IN (0,1) 
                         AND DATE(creationtime) BETWEEN '{0}' AND '{1}'
                     ORDER BY creationtime
-            ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"));
+            ", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"));
             }
             // Выгрузка для банка
             else if (nodeName == "PaymentsBank")
@@ -661,7 +660,7 @@ namespace EdelUploader
                         reservnumber NOT IN(0)
                     ORDER BY
                         arrival, departure            
-                ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"));
+                ", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"));
             }
             else
             {
@@ -676,14 +675,12 @@ namespace EdelUploader
         private String GetQueryText(bool living, bool lastMonth)
         {
             // First day current mouth
-            DateTime FirstDate = Period;
-            FirstDate = new DateTime(FirstDate.Year, FirstDate.Month, 1);
+            DateTime FirstDate = new DateTime(Period.Year, Period.Month, 1);
 
             // Period date
-            DateTime LastDate = Period;
             // Rebuilding the date from its parts drops the time of day, so the range end is
             // Period's date itself.
-            LastDate = new DateTime(LastDate.Year, LastDate.Month, LastDate.Day);
+            DateTime LastDate = new DateTime(Period.Year, Period.Month, Period.Day);
 
             // Show data last month
             String addition = "";
@@ -698,7 +695,7 @@ namespace EdelUploader
                 // The filter is placed at {2} after the outer subquery. It keeps only charges
                 // dated that last day for guests departing later, i.e. still in the hotel at month
                 // end.
-                addition = String.Format("WHERE DateOfUsing = '{0}' AND Departure > '{0}'", Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"));
+                addition = String.Format("WHERE DateOfUsing = '{0}' AND Departure > '{0}'", LastDate.ToString("yyyy-MM-dd"));
             }
 
             String query;
@@ -852,7 +849,7 @@ namespace EdelUploader
                 ON
 	                revenueWithDiscount.payerid = payers.payerpersonid
                 ) AS all_revenue_with_sale_points
-                {2}", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"), addition);
+                {2}", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"), addition);
             }
             else
             {
@@ -1146,7 +1143,7 @@ namespace EdelUploader
 	                ON
 		                revenueWithDiscount.payerid = payers.payerpersonid
                 ) AS all_revenue_with_sale_points
-                ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"), "9,22");
+                ", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"), "9,22");
             }
 
             // Only the living variant uses the addition filter. The non-living text has no {2}
@@ -1158,14 +1155,12 @@ namespace EdelUploader
         private String GetQueryTextRetail(bool living, bool lastMonth)
         {
             // First day current mouth
-            DateTime FirstDate = Period;
-            FirstDate = new DateTime(FirstDate.Year, FirstDate.Month, 1);
+            DateTime FirstDate = new DateTime(Period.Year, Period.Month, 1);
 
             // Period date
-            DateTime LastDate = Period;
             // Rebuilding the date from its parts drops the time of day, so the range end is
             // Period's date itself.
-            LastDate = new DateTime(LastDate.Year, LastDate.Month, LastDate.Day);
+            DateTime LastDate = new DateTime(Period.Year, Period.Month, Period.Day);
 
             // Show data last month
             String addition = "";
@@ -1176,7 +1171,7 @@ namespace EdelUploader
                 LastDate = FirstDate.AddDays(-1);
                 FirstDate = FirstDate.AddMonths(-1);
                 // Keeps only rows dated the previous month's last day whose departure is later.
-                addition = String.Format("WHERE DateOfUsing = '{0}' AND Departure > '{0}'", Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"));
+                addition = String.Format("WHERE DateOfUsing = '{0}' AND Departure > '{0}'", LastDate.ToString("yyyy-MM-dd"));
             }
 
             String query;
@@ -1344,7 +1339,7 @@ namespace EdelUploader
                 ON
 	                revenueWithDiscount.payerid = payers.payerpersonid
                 ) AS all_revenue_with_sale_points
-                {2}", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"), addition);
+                {2}", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"), addition);
             }
             else
             {
@@ -1654,7 +1649,7 @@ namespace EdelUploader
 	                ON
 		                revenueWithDiscount.payerid = payers.payerpersonid
                 ) AS all_revenue_with_sale_points
-                ", Convert.ToDateTime(FirstDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(LastDate).ToString("yyyy-MM-dd"), "9,22");
+                ", FirstDate.ToString("yyyy-MM-dd"), LastDate.ToString("yyyy-MM-dd"), "9,22");
             }
 
             // Only the living variant uses the addition filter. The non-living text ignores it
