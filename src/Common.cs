@@ -34,9 +34,9 @@ namespace EdelUploader
 
         public static bool LastDay(DateTime Period)
         {
-            DateTime beginOfMonth = new DateTime(Period.Year, Period.Month, Period.Day);
+            DateTime periodDate = new DateTime(Period.Year, Period.Month, Period.Day);
             DateTime lastdayOfMonth = new DateTime(Period.Year, Period.Month, DateTime.DaysInMonth(Period.Year, Period.Month));
-            return beginOfMonth == lastdayOfMonth;
+            return periodDate == lastdayOfMonth;
         }
     }
 }
